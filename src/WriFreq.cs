@@ -2282,7 +2282,7 @@ namespace CPS_NoneDisplay.Data
             }
         }
         //打开串口
-        private bool ConfigComPort(string pName)
+        internal bool ConfigComPort(string pName)
         {
             sp.PortName = pName;
             sp.BaudRate = 9600;
