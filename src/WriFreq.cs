@@ -2316,9 +2316,14 @@ namespace CPS_NoneDisplay.Data
                     {
                         CloseComPort();
                         pIdx++;
+                        //打不开的串口跳过，继续找下一个
+                        while ((pIdx < comPortMap.Length) && (ConfigComPort(comPortMap[pIdx]) == false))
+                        {
+                            pIdx++;
+                        }
                         if (pIdx < comPortMap.Length)
                         {
-                            if (ConfigComPort(comPortMap[pIdx]) == true)
+                            if (sp.IsOpen == true)
                             {
                                 comstate(comPortMap[pIdx]);
                                 timesForRetry = 3;
