@@ -3,8 +3,6 @@ using System.Xml;
 using CPS_NoneDisplay.Data;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace CPS_NoneDisplay.Tests
 {
     public class FileToolsTests

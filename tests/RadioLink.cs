@@ -9,6 +9,9 @@ using CPS_NoneDisplay.Forms;
 using CPS_NoneDisplay.Stubs;
 using Xunit;
 
+//WriFreq 的 pIdx 和 FormSystemInfo.systemInfoDat 是静态的，测试不能并行
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CPS_NoneDisplay.Tests
 {
     //一对 socat 虚拟串口：程序用 A，对讲机模拟器用 B（model 为 null 时 B 上没有对讲机）
