@@ -18,6 +18,7 @@ namespace CPS_NoneDisplay.Tests
     class RadioLink : IDisposable
     {
         public string PortA;
+        public string PortB;
         public RadioStub Radio;
         public MySerialPort Sp = new MySerialPort();
         public List<string> ComStates = new List<string>();
@@ -29,15 +30,15 @@ namespace CPS_NoneDisplay.Tests
             dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(dir);
             PortA = Path.Combine(dir, "A");
-            string portB = Path.Combine(dir, "B");
-            socat = Process.Start("socat", "pty,raw,echo=0,link=" + PortA + " pty,raw,echo=0,link=" + portB);
-            for (int i = 0; i < 100 && !(File.Exists(PortA) && File.Exists(portB)); i++)
+            PortB = Path.Combine(dir, "B");
+            socat = Process.Start("socat", "pty,raw,echo=0,link=" + PortA + " pty,raw,echo=0,link=" + PortB);
+            for (int i = 0; i < 100 && !(File.Exists(PortA) && File.Exists(PortB)); i++)
             {
                 Thread.Sleep(50);
             }
             if (model != null)
             {
-                Radio = new RadioStub(portB, model, band, "V1.00", password);
+                Radio = new RadioStub(PortB, model, band, "V1.00", password);
                 Radio.Start();
             }
         }

@@ -209,7 +209,7 @@ namespace CPS_NoneDisplay.Tests
         public void WriteByteSendsExactlyThatByte()
         {
             using (RadioLink link = new RadioLink(null))
-            using (SerialPort other = new SerialPort(link.PortA.Substring(0, link.PortA.Length - 1) + "B"))
+            using (SerialPort other = new SerialPort(link.PortB))
             {
                 link.Sp.PortName = link.PortA;
                 link.Sp.Open();
