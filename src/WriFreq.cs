@@ -267,6 +267,7 @@ namespace CPS_NoneDisplay.Data
             int handshake_ok = 0;
 
             timesForRetry = 3;
+            flagRetry = false;
             pIdx = 0;
             flagReadProtocol = false;
 

@@ -132,6 +132,8 @@ namespace CPS_NoneDisplay.Tests
                 Assert.Equal(ascii("Hello radio\0\0\0\0\0"), at(link.Radio.Memory, 0x3F0, 16));
 
                 WriFreq wf = link.Job(new DataApplication(), WRIFREQ_DIR.DIR_READ);
+                //构造后计时器已走完三次重试，握手仍要从头开始
+                Thread.Sleep(2500);
                 Assert.Equal(RESULT_STATE.SUCCESS, RadioLink.Run(wf.DoIt1));
                 Assert.Equal("SN2026120001", wf.bufForData.dataRadioInfo.SerialNumber);
                 Assert.Equal("Hello radio", wf.bufForData.dataRadioInfo.Embeddedinformation);
