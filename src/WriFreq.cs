@@ -448,9 +448,9 @@ namespace CPS_NoneDisplay.Data
                             ascii = new System.Text.ASCIIEncoding();
                             Byte[] hard = new byte[6];
                             bool sign = false;
-                            for (int i = handshake_cmd_len + 3; i < 8; i++)
+                            for (int i = handshake_cmd_len + 3; i < handshake_cmd_len + 8; i++)
                             {
-                                hard[i - 3] = bufForReceiveData[i + 8 - 1];
+                                hard[i - (handshake_cmd_len + 3)] = bufForReceiveData[i + 8 - 1];
                             }
                             explainRadioVersion(hard);
 
