@@ -366,7 +366,7 @@ namespace CPS_NoneDisplay.Data
                     dat.dataSysInfor.Frequency_measuring_code_16_1 = temp.dataSysInfor.Frequency_measuring_code_16_1;
                     dat.dataSysInfor.Frequency_measuring_code_16_2 = temp.dataSysInfor.Frequency_measuring_code_16_2;
                 } //endof if isComapnyOk == true
-                return true;
+                return isComapnyOk;
             }
             catch
             {
