@@ -214,6 +214,10 @@ namespace CPS_NoneDisplay.Data
             {
                 return RESULT_STATE.ILLEGAL_DATA;
             }
+            finally
+            {
+                timer.Stop();
+            }
         }
         public RESULT_STATE DoIt()
         {
@@ -260,6 +264,10 @@ namespace CPS_NoneDisplay.Data
             catch
             {
                 return RESULT_STATE.ILLEGAL_DATA;
+            }
+            finally
+            {
+                timer.Stop();
             }
         }
         private RESULT_STATE handShake()
