@@ -2017,7 +2017,7 @@ namespace CPS_NoneDisplay.Data
             try
             {
                 double doubBuff = double.Parse(freq);
-                intBuff = (UInt32)(doubBuff * 1000000);
+                intBuff = (UInt32)Math.Round(doubBuff * 1000000);
                 buf[0] = (byte)(intBuff >> 24);
                 buf[1] = (byte)(intBuff >> 16);
                 buf[2] = (byte)(intBuff >> 8);
