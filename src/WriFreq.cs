@@ -1890,7 +1890,7 @@ namespace CPS_NoneDisplay.Data
                 }
                 ascb[i] = data1[i];
             }
-            for (i = 8; i < 16; i++)
+            for (; i >= 8 && i < 16; i++)
             {
                 if (data2[i - 8] < 32 || data2[i - 8] > 126)
                 {
@@ -1953,7 +1953,7 @@ namespace CPS_NoneDisplay.Data
                 }
                 ascb[i] = data1[i];
             }
-            for (i = 8; i < 12; i++)
+            for (; i >= 8 && i < 12; i++)
             {
                 if (data2[i - 8] < 32 || data2[i - 8] > 126)
                 {
