@@ -166,7 +166,7 @@ namespace CPS_NoneDisplay.Data
             try
             {
                 int idx = 0;
-                bool isComapnyOk = false;
+                bool isCompanyOk = false;
                 using (XmlReader rd = XmlReader.Create(path))
                 {
                 while (rd.Read())
@@ -175,7 +175,7 @@ namespace CPS_NoneDisplay.Data
                     switch (n)
                     {
                         case theNameOfCompany:
-                            isComapnyOk = true;
+                            isCompanyOk = true;
                             break; 
                         case "对讲机信息":
                             temp.dataRadioInfo.Model = int.Parse(rd.GetAttribute(0));
@@ -273,7 +273,7 @@ namespace CPS_NoneDisplay.Data
                 rd.Close();
                 }
 
-                if (isComapnyOk == true)
+                if (isCompanyOk == true)
                 {
                     //----------------对讲机信息-----------------------
                     //对讲机型号
@@ -365,8 +365,8 @@ namespace CPS_NoneDisplay.Data
                     dat.dataSysInfor.Frequency_measuring_code_15_2 = temp.dataSysInfor.Frequency_measuring_code_15_2;
                     dat.dataSysInfor.Frequency_measuring_code_16_1 = temp.dataSysInfor.Frequency_measuring_code_16_1;
                     dat.dataSysInfor.Frequency_measuring_code_16_2 = temp.dataSysInfor.Frequency_measuring_code_16_2;
-                } //endof if isComapnyOk == true
-                return isComapnyOk;
+                } //endof if isCompanyOk == true
+                return isCompanyOk;
             }
             catch
             {

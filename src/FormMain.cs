@@ -107,7 +107,7 @@ namespace CPS_NoneDisplay.Forms
             wf.comstate += new comState(wf_comstate);
             wf_comstate(sp.PortName);
             panelCommand.Enabled = false;
-            progressBar.Maximum = wf.totel1;
+            progressBar.Maximum = wf.total1;
             progressBar.Value = 0;
             timerProgress.Start();
 
@@ -147,7 +147,7 @@ namespace CPS_NoneDisplay.Forms
 
         private void timerProgress_Tick(object sender, EventArgs e)
         {
-            progressBar.Value = Math.Min(wf.totel, wf.totel1);
+            progressBar.Value = Math.Min(wf.total, wf.total1);
         }
 
         private void wf_comstate(string portName)

@@ -88,7 +88,7 @@ namespace CPS_NoneDisplay.Data
         private byte[] dat2 = { 0x24, 0x0D, 0x01, 0x57, 0x00, 0x00, 0x08, 0xFF, 0xFF, 0xFF, 
             0xFF, 0xFF, 0xFF, 0xFF, 0xFF };
 
-        private byte[] TabelEndCommucation = { 0x45, 0x4E, 0x44, 0x23 };
+        private byte[] TableEndCommunication = { 0x45, 0x4E, 0x44, 0x23 };
         private byte[] bufForReceiveData = new byte[206];
         public DataApplication bufForData = null;
         private DataApplication appData = null;
@@ -113,9 +113,9 @@ namespace CPS_NoneDisplay.Data
         private int FreqBand = 0;
         private int jmp = 0;
 
-        public int totel1 = 58;
-        public int totel2 = 58;
-        public int totel = 0;
+        public int total1 = 58;
+        public int total2 = 58;
+        public int total = 0;
 
         private WriFreq1 wF1 = null;
         private char[] TABLE_DTMF_WORD = { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', 
@@ -1053,7 +1053,7 @@ namespace CPS_NoneDisplay.Data
                                     read_cmd[4] = (byte)(eepAddr >> 8);
                                     read_cmd[5] = (byte)eepAddr;
 
-                                    totel++;
+                                    total++;
 
                                     state = STATE.STATE_READ1;
                                 }
@@ -1228,10 +1228,10 @@ namespace CPS_NoneDisplay.Data
                                 if ((eepAddr & 0x008) == 0x008)
                                 {
                                     buf = new Byte[2];
-                                    buf = caculateSubAudio(appData.dataChannelInfor[numOfChannel].RxCtsDcs);
+                                    buf = calculateSubAudio(appData.dataChannelInfor[numOfChannel].RxCtsDcs);
                                     dat2[7] = buf[0];
                                     dat2[8] = buf[1];
-                                    buf = caculateSubAudio(appData.dataChannelInfor[numOfChannel].TxCtsDcs);
+                                    buf = calculateSubAudio(appData.dataChannelInfor[numOfChannel].TxCtsDcs);
                                     dat2[9] = buf[0];
                                     dat2[10] = buf[1];
 
@@ -1257,12 +1257,12 @@ namespace CPS_NoneDisplay.Data
                                 {
                                     if (appData.dataChannelInfor[numOfChannel].RxFreq != "")
                                     {
-                                        buf = caculateFreqForTx(appData.dataChannelInfor[numOfChannel].RxFreq);
+                                        buf = calculateFreqForTx(appData.dataChannelInfor[numOfChannel].RxFreq);
                                         dat2[7] = buf[0];
                                         dat2[8] = buf[1];
                                         dat2[9] = buf[2];
                                         dat2[10] = buf[3];
-                                        buf = caculateFreqForTx(appData.dataChannelInfor[numOfChannel].TxFreq);
+                                        buf = calculateFreqForTx(appData.dataChannelInfor[numOfChannel].TxFreq);
                                         dat2[11] = buf[0];
                                         dat2[12] = buf[1];
                                         dat2[13] = buf[2];
@@ -1496,7 +1496,7 @@ namespace CPS_NoneDisplay.Data
                                     if (eepAddr < 0x3D8)
                                     {
                                         eepAddr += 8;
-                                        totel++;
+                                        total++;
                                         if (eepAddr == 0x100)
                                         {
                                             eepAddr = 0x200;
@@ -1582,7 +1582,7 @@ namespace CPS_NoneDisplay.Data
             return false;
         }
         //Analysis
-        private string caculateFreq(byte[] dat)
+        private string calculateFreq(byte[] dat)
         {
             uint freq = 0;
             if (!(dat[0] == 255))
@@ -1625,8 +1625,8 @@ namespace CPS_NoneDisplay.Data
                 buf[i] = dat[4 + i];
             }
             ct2 = buf;
-            bufForData.dataChannelInfor[no_ch].RxFreq = caculateFreq(ct1);
-            bufForData.dataChannelInfor[no_ch].TxFreq = caculateFreq(ct2);
+            bufForData.dataChannelInfor[no_ch].RxFreq = calculateFreq(ct1);
+            bufForData.dataChannelInfor[no_ch].TxFreq = calculateFreq(ct2);
         }
         private SUBAUDIO_TYPE getTypeOfSubaudio(Byte dat)
         {
@@ -1635,7 +1635,7 @@ namespace CPS_NoneDisplay.Data
             else
                 return SUBAUDIO_TYPE.CTCSS;
         }
-        private string caculateCTCSS(Byte[] dat)
+        private string calculateCTCSS(Byte[] dat)
         {
             UInt32 subAudioFreq = 0;
             string str;
@@ -1656,7 +1656,7 @@ namespace CPS_NoneDisplay.Data
                 return "Off";
             }
         }
-        private string caculateCDCSS(Byte[] dat)
+        private string calculateCDCSS(Byte[] dat)
         {
             bool inverted = false;
             if ((dat[1] != 0xff) && (dat[0] != 0xff))
@@ -1706,20 +1706,20 @@ namespace CPS_NoneDisplay.Data
             byte3 = dat[6];
             if (getTypeOfSubaudio(ct1[1]) == SUBAUDIO_TYPE.CTCSS)
             {
-                bufForData.dataChannelInfor[no_ch].RxCtsDcs = caculateCTCSS(ct1);
+                bufForData.dataChannelInfor[no_ch].RxCtsDcs = calculateCTCSS(ct1);
             }
             else
             {
-                bufForData.dataChannelInfor[no_ch].RxCtsDcs = caculateCDCSS(ct1);
+                bufForData.dataChannelInfor[no_ch].RxCtsDcs = calculateCDCSS(ct1);
             }
 
             if (getTypeOfSubaudio(ct2[1]) == SUBAUDIO_TYPE.CTCSS)
             {
-                bufForData.dataChannelInfor[no_ch].TxCtsDcs = caculateCTCSS(ct2);
+                bufForData.dataChannelInfor[no_ch].TxCtsDcs = calculateCTCSS(ct2);
             }
             else
             {
-                bufForData.dataChannelInfor[no_ch].TxCtsDcs = caculateCDCSS(ct2);
+                bufForData.dataChannelInfor[no_ch].TxCtsDcs = calculateCDCSS(ct2);
             }
             bufForData.dataChannelInfor[no_ch].PowerMode = (byte1 >> 7) & 0x01;
             bufForData.dataChannelInfor[no_ch].BandWide = (byte1 >> 6) & 0x01;
@@ -2010,7 +2010,7 @@ namespace CPS_NoneDisplay.Data
             return str;
         }
         //Load
-        private Byte[] caculateFreqForTx(string freq)
+        private Byte[] calculateFreqForTx(string freq)
         {
             Byte[] buf = new Byte[4];
             UInt32 intBuff = 0;
@@ -2032,7 +2032,7 @@ namespace CPS_NoneDisplay.Data
             }
             return buf;
         }
-        private Byte[] caculateSubAudio(string strDat)
+        private Byte[] calculateSubAudio(string strDat)
         {
             Byte[] buf = new Byte[2];
             int i1, i2, i3, i4, len;
