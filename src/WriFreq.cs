@@ -110,7 +110,7 @@ namespace CPS_NoneDisplay.Data
         private bool flagReadProtocol = false;
         private int timesForRetry = 3;
         private static int pIdx = 0;
-        private int FreqBand = 0;
+        private int freqBandMismatch = 0;
         private int jmp = 0;
 
         public int total1 = 58;
@@ -498,7 +498,7 @@ namespace CPS_NoneDisplay.Data
                                 else
                                 {
                                     setRadioInfo2(bufForReceiveData,appData.dataRadioInfo);
-                                    if (FreqBand == 1)
+                                    if (freqBandMismatch == 1)
                                     {
                                         return RESULT_STATE.ILLEAGE_FREDBAND;
                                     }
@@ -2259,7 +2259,7 @@ namespace CPS_NoneDisplay.Data
         {
             if(!(buffer[9] == ((Byte)data.FrequencyBand)))
             {
-                FreqBand = 1;
+                freqBandMismatch = 1;
             }
         }
         private void Composition_Package(byte[] data)
