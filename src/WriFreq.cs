@@ -392,7 +392,7 @@ namespace CPS_NoneDisplay.Data
                                 {
                                     for (int i = handshake_cmd_len + 3; i < handshake_cmd_len + 3 + mlen1; i++)
                                     {
-                                        if (modelb1[i - (handshake_cmd_len + 3)] == (byte)bufForReceiveData[i - 1])
+                                        if (modelb1[i - (handshake_cmd_len + 3)] == bufForReceiveData[i - 1])
                                         {
                                             model = 0;
                                         }
@@ -408,7 +408,7 @@ namespace CPS_NoneDisplay.Data
                                 {
                                     for (int i = handshake_cmd_len + 3; i < handshake_cmd_len + 3 + mlen2; i++)
                                     {
-                                        if (modelb2[i - (handshake_cmd_len + 3)] == (byte)bufForReceiveData[i - 1])
+                                        if (modelb2[i - (handshake_cmd_len + 3)] == bufForReceiveData[i - 1])
                                         {
                                             model = 0;
                                         }
@@ -429,7 +429,7 @@ namespace CPS_NoneDisplay.Data
                                 {
                                     for (int i = handshake_cmd_len + 3; i < handshake_cmd_len + 3 + mlen1; i++)
                                     {
-                                        if (modelb1[i - (handshake_cmd_len + 3)] != (byte)bufForReceiveData[i - 1])
+                                        if (modelb1[i - (handshake_cmd_len + 3)] != bufForReceiveData[i - 1])
                                         {
                                             model++;
                                             break;
@@ -441,7 +441,7 @@ namespace CPS_NoneDisplay.Data
                                 {
                                     for (int i = handshake_cmd_len + 3; i < handshake_cmd_len + 3 + mlen2; i++)
                                     {
-                                        if (modelb2[i - (handshake_cmd_len + 3)] != (byte)bufForReceiveData[i - 1])
+                                        if (modelb2[i - (handshake_cmd_len + 3)] != bufForReceiveData[i - 1])
                                         {
                                             //当机型不匹配时，返回错误信息
                                             flagTransmitting = false;
@@ -1642,7 +1642,7 @@ namespace CPS_NoneDisplay.Data
             if ((dat[0] != 0xff) && (dat[1] != 0xff))
             {
                 subAudioFreq = (UInt32)((((dat[1] >> 4) & 0x0f) * 1000) + ((dat[1] & 0x0f) * 100));
-                subAudioFreq = (UInt32)subAudioFreq + (UInt32)(((dat[0] >> 4) & 0x0f) * 10 + (dat[0] & 0x0f));
+                subAudioFreq = subAudioFreq + (UInt32)(((dat[0] >> 4) & 0x0f) * 10 + (dat[0] & 0x0f));
 
                 if(subAudioFreq<1000)
                     str = subAudioFreq.ToString().Insert(2,".");
@@ -1816,18 +1816,18 @@ namespace CPS_NoneDisplay.Data
                 {
                     for (int i = 1; i < 8; i++)
                     {
-                        str += TABLE_DTMF_WORD[(int)data1[i]];
+                        str += TABLE_DTMF_WORD[data1[i]];
                     }
                     for (int i = 0; i < length + 1 - 8; i++)
                     {
-                        str += TABLE_DTMF_WORD[(int)data2[i]];
+                        str += TABLE_DTMF_WORD[data2[i]];
                     }
                 }
                 else if (length > 0)
                 {
                     for (int i = 1; i < length + 1; i++)
                     {
-                        str += TABLE_DTMF_WORD[(int)data1[i]];
+                        str += TABLE_DTMF_WORD[data1[i]];
                     }
                 }
                 else
@@ -1850,7 +1850,7 @@ namespace CPS_NoneDisplay.Data
                 {
                     if (data1[i] != 255)
                     {
-                        str += TABLE_DTMF_WORD[(int)data1[i]];
+                        str += TABLE_DTMF_WORD[data1[i]];
                     }
                     else
                     {
@@ -1861,7 +1861,7 @@ namespace CPS_NoneDisplay.Data
                 {
                     if (data2[i] != 255)
                     {
-                        str += TABLE_DTMF_WORD[(int)data2[i]];
+                        str += TABLE_DTMF_WORD[data2[i]];
                     }
                     else
                     {
@@ -1885,7 +1885,7 @@ namespace CPS_NoneDisplay.Data
             {
                 if (data1[i] < 32 || data1[i] > 126)
                 {
-                    ascb[i] = (Byte)0;
+                    ascb[i] = 0;
                     break;
                 }
                 ascb[i] = data1[i];
@@ -1918,7 +1918,7 @@ namespace CPS_NoneDisplay.Data
             {
                 if (data[i] < 32 || data[i] > 126)
                 {
-                    ascb[i] = (Byte)0;
+                    ascb[i] = 0;
                     break;
                 }
                 ascb[i] = data[i];
@@ -1980,7 +1980,7 @@ namespace CPS_NoneDisplay.Data
             {
                 if (data1[i] < 32 || data1[i] > 126)
                 {
-                    ascb[i] = (Byte)0;
+                    ascb[i] = 0;
                     break;
                 }
                 ascb[i] = data1[i];
@@ -2047,12 +2047,12 @@ namespace CPS_NoneDisplay.Data
 
                 if (strDat[4] == 'N')
                 {
-                    buf[0] = (byte)(((byte)(i4 >> 8) | 0x80));
+                    buf[0] = (byte)((i4 >> 8) | 0x80);
                     buf[1] = (byte)(i4);
                 }
                 else			//strDat[4] == 'I'
                 {
-                    buf[0] = (byte)(((byte)(i4 >> 8) | 0xC0));
+                    buf[0] = (byte)((i4 >> 8) | 0xC0);
                     buf[1] = (byte)(i4);
                 }
             }
@@ -2081,14 +2081,14 @@ namespace CPS_NoneDisplay.Data
         }
         private void loadSystemData1(Byte[] buffer, DataSystemInfo data)
         {
-            buffer[7] = (byte)3;
+            buffer[7] = 3;
             buffer[8] = (byte)data.TOTAlarm;
             buffer[9] = (byte)data.TOTKeyAgain;
             buffer[10] = (byte)data.ToTResume;
             buffer[11] = (byte)data.Sql;
-            buffer[12] = (byte)0;
-            buffer[13] = (byte)3;
-            buffer[14] = (byte)1;
+            buffer[12] = 0;
+            buffer[13] = 3;
+            buffer[14] = 1;
         }
 
         private void loadSystemData2(Byte[] buffer, DataSystemInfo data)
@@ -2204,11 +2204,11 @@ namespace CPS_NoneDisplay.Data
                 }
                 else if (ascb[i] == 42)
                 {
-                    buff[i + 1] = (byte)14;
+                    buff[i + 1] = 14;
                 }
                 else if (ascb[i] == 35)
                 {
-                    buff[i + 1] = (byte)15;
+                    buff[i + 1] = 15;
                 }
             }
             return buff;
@@ -2277,7 +2277,7 @@ namespace CPS_NoneDisplay.Data
 
             for (int i = 0; i < count - 4; i++)
             {
-                check ^= (byte)send_data_package[3 + i];
+                check ^= send_data_package[3 + i];
             }
             send_data_package[count - 1] = check;
         }
