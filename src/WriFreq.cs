@@ -455,7 +455,6 @@ namespace CPS_NoneDisplay.Data
                         case STATE.STATE_HANDSHAKE4:
                             ascii = new System.Text.ASCIIEncoding();
                             Byte[] hard = new byte[6];
-                            bool sign = false;
                             for (int i = handshake_cmd_len + 3; i < handshake_cmd_len + 8; i++)
                             {
                                 hard[i - (handshake_cmd_len + 3)] = bufForReceiveData[i + 8 - 1];
@@ -645,7 +644,6 @@ namespace CPS_NoneDisplay.Data
                                 }
                                 else
                                 {
-                                    string mm = ToHexString(bufForReceiveData);
                                     MessageBox.Show("发送结束读频指令失败");
                                 }
                             }
@@ -1085,7 +1083,6 @@ namespace CPS_NoneDisplay.Data
                                 }
                                 else
                                 {
-                                    string mm = ToHexString(bufForReceiveData);
                                     MessageBox.Show("发送结束读频指令失败");
                                 }
                             }
@@ -1194,7 +1191,6 @@ namespace CPS_NoneDisplay.Data
                                 }
                                 else
                                 {
-                                    string mm = ToHexString(bufForReceiveData);
                                     MessageBox.Show("发送结束写频指令失败");
                                     state = STATE.STATE_WRITE4;
                                 }
@@ -1227,7 +1223,6 @@ namespace CPS_NoneDisplay.Data
                             {
                                 if ((eepAddr & 0x008) == 0x008)
                                 {
-                                    buf = new Byte[2];
                                     buf = calculateSubAudio(appData.dataChannelInfor[numOfChannel].RxCtsDcs);
                                     dat2[7] = buf[0];
                                     dat2[8] = buf[1];
@@ -1555,7 +1550,6 @@ namespace CPS_NoneDisplay.Data
                                     }
                                     else
                                     {
-                                        string mm = ToHexString(bufForReceiveData);
                                         MessageBox.Show("发送结束写频指令失败");
                                         state = STATE.STATE_WRITE4;
                                     }
@@ -1896,7 +1890,6 @@ namespace CPS_NoneDisplay.Data
                 {
                     break;
                 }
-                ascb[i] = (Byte)0;
                 ascb[i] = data2[i - 8];
             }
             if (i > 0)
@@ -1959,7 +1952,6 @@ namespace CPS_NoneDisplay.Data
                 {
                     break;
                 }
-                ascb[i] = (Byte)0;
                 ascb[i] = data2[i - 8];
             }
             if (i > 0)
