@@ -228,7 +228,7 @@ namespace CPS_NoneDisplay.Data
 
             try
             {
-                //  1.handShake
+                //  handShake
                 if ((result = handShake()) == RESULT_STATE.SUCCESS)
                 {
                     if (opDir == WRIFREQ_DIR.DIR_READ)
@@ -760,7 +760,7 @@ namespace CPS_NoneDisplay.Data
                                         }
                                         bufForData.dataSysInfor.Last_set_time += explainLastSetTime1(lastsettime2);
                                     }
-                                    /************************step1.引导发射测量码**********/
+                                    /************************引导发射测量码**********/
                                     else if (eepAddr == (0x038 + 0x200))
                                     {
                                         if (dat[0] != 0xff)
