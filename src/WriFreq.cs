@@ -701,7 +701,7 @@ namespace CPS_NoneDisplay.Data
                                         else
                                         {
                                             if (dat[0] != 0xff)
-                                                getFreqImf_HexToStr(numOfChannel, dat);
+                                                getFreqInfo_HexToStr(numOfChannel, dat);
                                         }
                                 }
                                 else if (eepAddr <= 0x2B0)
@@ -1601,7 +1601,7 @@ namespace CPS_NoneDisplay.Data
                 return "";
             }
         }
-        private void getFreqImf_HexToStr(int no_ch, byte[] dat)
+        private void getFreqInfo_HexToStr(int no_ch, byte[] dat)
         {
             Byte[] ct1;
             Byte[] ct2;
