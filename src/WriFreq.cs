@@ -153,22 +153,6 @@ namespace CPS_NoneDisplay.Data
 
             return result;
         }
-        private static string ToHexString(byte[] bytes)
-        {
-            string hexString = string.Empty;
-
-            if (bytes != null)
-            {
-                StringBuilder strB = new StringBuilder();
-
-                for (int i = 0; i < bytes.Length; i++)
-                {
-                    strB.Append(bytes[i].ToString("X2"));
-                }
-                hexString = strB.ToString();
-            }
-            return hexString;
-        }
         public RESULT_STATE DoIt1()
         {
             RESULT_STATE result = RESULT_STATE.SUCCESS;
